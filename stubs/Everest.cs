@@ -30,8 +30,7 @@ public class EverestModuleSaveData { }
 public enum LogLevel { Info }
 
 public static class Logger {
-    public static readonly Dictionary<string, LogLevel> Levels = [];
-    public static void SetLogLevel(string tag, LogLevel level) => Levels[tag] = level;
+    public static void SetLogLevel(string tag, LogLevel level) { }
 }
 
 public static class Everest {

@@ -89,9 +89,7 @@ public class Entity {
     public T SceneAs<T>() where T : Scene => Scene as T;
 
     public virtual void Update() {
-        foreach (Component component in Components.ToArray()) {
-            if (component.Active) component.Update();
-        }
+        foreach (Component component in Components.ToArray()) component.Update();
     }
 
     public virtual void Added(Scene scene) => Scene = scene;
@@ -100,7 +98,6 @@ public class Entity {
 
 public class Component {
     public Entity Entity;
-    public bool Active = true;
     public virtual void Update() { }
     public void RemoveSelf() => Entity?.Remove(this);
 }
@@ -169,7 +166,6 @@ public class Batch {
 }
 
 public class MTexture(string path, int width, int height) {
-    public string Path => path;
     public int Width => width;
     public int Height => height;
 
