@@ -99,7 +99,7 @@ public static class InGameOverworldHelper {
         return orig(path, startPlaying);
     }
 
-    public static void OpenJournal(Player player, AreaKey area, bool onlyDisc) {
+    public static void OpenJournal(Player player, AreaKey area, bool onlyDiscovered) {
         player.Drop();
         // These flags must be set before Open, because the overworld reads them when it starts. If
         // Open refuses, they are cleared so a later normal overworld does not jump into this
@@ -107,7 +107,7 @@ public static class InGameOverworldHelper {
         OuiHelper_EnterJournal.Start = true;
         CalnoNoModule.OpenCustom = true;
         CalnoNoModule.JournalArea = area;
-        CalnoNoModule.OnlyDiscovered = onlyDisc;
+        CalnoNoModule.OnlyDiscovered = onlyDiscovered;
         Open(player, out bool opened);
         if (!opened) {
             OuiHelper_EnterJournal.Start = false;

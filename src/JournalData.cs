@@ -31,7 +31,7 @@ public static class JournalData {
     /// <summary>
     /// Builds one entry per checkpoint, with the chapter start at index 0.
     /// </summary>
-    public static List<CheckpointInfo> Build(AreaKey area, bool onlyDisc)
+    public static List<CheckpointInfo> Build(AreaKey area, bool onlyDiscovered)
     {
         ModeProperties modeData = AreaData.Areas[area.ID].Mode[(int) area.Mode];
         AreaModeStats saveMode = SaveData.Instance.Areas[area.ID].Modes[(int) area.Mode];
@@ -46,7 +46,7 @@ public static class JournalData {
         for (int i = 0; i <= modeData.Checkpoints.Length; i++) {
             string level = i == 0 ? null : modeData.Checkpoints[i - 1].Level;
             // The start is always listed, even when only discovered checkpoints are wanted.
-            if (i > 0 && onlyDisc && !checkpoints.Contains(level))
+            if (i > 0 && onlyDiscovered && !checkpoints.Contains(level))
                 continue;
 
             int berryCount = i == 0 ? modeData.StartStrawberries : modeData.Checkpoints[i - 1].Strawberries;
