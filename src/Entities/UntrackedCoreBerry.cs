@@ -9,5 +9,5 @@ namespace Celeste.Mod.CalnoNo.Entities;
 /// </summary>
 [CustomEntity("CalnoNo/UntrackedCoreBerry"), RegisterStrawberry(false, false)]
 public class UntrackedCoreBerry : FrostTempleHelper.CoreBerry {
-    public UntrackedCoreBerry(EntityData data, Vector2 position, EntityID gid) : base(data, position, gid){}
+    public UntrackedCoreBerry(EntityData data, Vector2 offset, EntityID gid) : base(data, offset, gid){}
 }
